@@ -134,6 +134,7 @@ namespace S_ERP.ProjectManagement.WorklogAPIs.Controllers
                 if (record == null)
                     throw new NotFoundException("TaskNotFound");
                 var project = AutoMapperUtils.GetIgnoreNullMapper<PMWorklog, PMWorklog>().Map<PMWorklog, PMWorklog>(model);
+                project.Id = id;
                 return await _worklogService.SaveAsync(applicationId, project, user);
             });
         }

@@ -1,0 +1,6 @@
+namespace SERP.ProjectManagement.Business.Models
+{
+    public class TaskViewModel
+    {
+    }
+}
