@@ -112,8 +112,8 @@ namespace S_ERP.ProjectManagement.WorklogAPIs.Controllers
             return await ExecuteFunction(async (user, appId) =>
             {
                 var applicationId = appId ?? user.ApplicationId;
-                var project = AutoMapperUtils.GetIgnoreNullMapper<PMWorklog, PMWorklog>().Map<PMWorklog, PMWorklog>(model);
-                return await _worklogService.SaveAsync(applicationId, project, user);
+                var worklog = AutoMapperUtils.GetIgnoreNullMapper<PMWorklog, PMWorklog>().Map<PMWorklog, PMWorklog>(model);
+                return await _worklogService.SaveAsync(applicationId, worklog, user);
             });
         }
 
@@ -133,9 +133,9 @@ namespace S_ERP.ProjectManagement.WorklogAPIs.Controllers
                 var record = await _worklogService.FindAsync(applicationId, id);
                 if (record == null)
                     throw new NotFoundException("TaskNotFound");
-                var project = AutoMapperUtils.GetIgnoreNullMapper<PMWorklog, PMWorklog>().Map<PMWorklog, PMWorklog>(model);
-                project.Id = id;
-                return await _worklogService.SaveAsync(applicationId, project, user);
+                var worklog = AutoMapperUtils.GetIgnoreNullMapper<PMWorklog, PMWorklog>().Map<PMWorklog, PMWorklog>(model);
+                worklog.Id = id;
+                return await _worklogService.SaveAsync(applicationId, worklog, user);
             });
         }
 
